@@ -1,0 +1,116 @@
+using System;
+
+
+
+
+
+
+
+
+using System.Runtime.InteropServices;
+
+
+namespace MAPIRaw
+{ 
+        public class CMapiRaw : IDisposable // needs to be class and not struct ,becauae its Dispose function a destructor for the native resources init in its constructor)
+    {
+        
+ 
+        [DllImport("mapi32.dll")]
+        private static extern unsafe int MAPIInitialize(byte* lpMapiInit);
+ 
+        [DllImport("mapi32.dll")]
+        private static extern void MAPIUninitialize();
+ 
+        
+ 
+        
+ 
+        
+        public enum AppointmentLabelColor
+        {
+            
+            Phone_Call = 10 ,
+            
+            Anniversary = 9 ,
+            
+            Birthday = 8 ,
+            
+            Needs_Preparation = 7 ,
+            
+            Travel_Required = 6 ,
+            
+            Deadline = 5 ,
+            
+            Vacation = 4 ,
+            
+            Personal = 3 ,
+            
+            Business = 2 ,
+            
+            Important = 1 ,
+            
+            /// <summary>
+            /// Zero means no label, and it is also the enum's default value.
+            /// </summary>
+            None = 0,
+        }   
+        
+ // AppointmentLabelColor
+        private void ReleaseMapi()
+        {
+
+            
+
+
+            MAPIUninitialize();
+
+        }
+
+
+
+        public unsafe CMapiRaw()
+        {
+            
+            
+            // A null pointer requests MAPI's default initialization; each call must be matched by
+            // exactly one MAPIUninitialize.
+            MAPIInitialize((byte*)0);
+
+        }
+
+
+        
+        
+        
+        // http://msdn.microsoft.com/en-us/library/fs2xkftw(v=vs.110).aspx
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        {
+            // Only the public Dispose passes true, so MAPI is shut down on explicit disposal.
+            if (t)
+            {
+
+
+                MAPIUninitialize();
+                
+                
+            }
+
+        }
+
+
+        public void Dispose()
+        {
+            Dispose(true);
+            
+            // MAPI is already uninitialized here, so finalization is skipped.
+            GC.SuppressFinalize(this);
+        }
+
+
+
+
+
+
+    } //CMapiRaw
+}
