@@ -18,6 +18,19 @@ namespace NorteNor.OutlookAPI
         
 
 		#endregion
+		#region Constructor
+
+		/// <summary>
+		/// Follows the inspector's Close event until it fires.
+		/// </summary>
+		public ControlsOnInspectorWrapper(Inspector inspector)
+		{
+			_id = Guid.NewGuid();
+			_inspector = inspector;
+			((InspectorEvents_10_Event)_inspector).Close += InspectorClose;
+		}
+
+		#endregion
 		#region Events
 
         /// <summary>
@@ -51,6 +64,18 @@ namespace NorteNor.OutlookAPI
 		public CommandBarButton BMailAddToTelretor { get; set; }
 
 		#endregion
+		#region Methods
 
+		private void InspectorClose()
+		{
+			((InspectorEvents_10_Event)_inspector).Close -= InspectorClose;
+
+			if (OnInspectorClose != null)
+			{
+				OnInspectorClose(_id);
+			}
+		}
+
+		#endregion
 	}
 }
