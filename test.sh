@@ -1,18 +1,9 @@
 #!/usr/bin/env bash
-# README's test command: installs what is missing, builds, starts the stand-in Telretor service and
-# runs the tests under Xvfb. Exits non-zero when anything fails.
+# README's test command: builds (build.sh installs what is missing), starts the stand-in Telretor
+# service and runs the tests under Xvfb; arguments go to dotnet test (e.g. --filter ConnectTests). Exits non-zero when anything fails.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 cd "$root"
-
-need=()
-command -v mono >/dev/null || need+=(mono-complete)
-command -v xvfb-run >/dev/null || need+=(xvfb)
-command -v gcc >/dev/null || need+=(gcc)
-if [ ${#need[@]} -gt 0 ]; then
-  apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y "${need[@]}"
-fi
 
 bash build.sh
 
@@ -27,7 +18,7 @@ for _ in $(seq 100); do grep -q listening "$work/server.log" && break; sleep 0.2
 grep -q listening "$work/server.log" || { cat "$work/server.log"; exit 1; }
 # Mono keeps HKEY_CURRENT_USER and the user's trusted certificates under HOME: a fresh one keeps
 # the tests away from the user's own.
-export DOTNET_CLI_HOME="$HOME" HOME="$work/home" MONO_REGISTRY_PATH="$work/registry"
+export DOTNET_CLI_HOME="$HOME" HOME="$work/home"
 cert-sync --quiet --user "$work/data/cert.pem"
 
 export TELRETOR_URL="localhost:$port" TELRETOR_DATA="$work/data"
