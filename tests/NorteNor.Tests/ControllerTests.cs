@@ -8,6 +8,7 @@ using NorteNor.Bo;
 using NorteNor.Forms;
 using NorteNor.Helpers;
 using NorteNor.OutlookAPI;
+using NorteNor.Progress;
 using NorteNor.TelretorApi;
 using OutlookStandIn;
 using Xunit;
@@ -86,6 +87,31 @@ namespace NorteNor.Tests
 
             Assert.Equal("Draft", Service.Record(first)["RecordState"].InnerText);
             Assert.Null(Service.Record(second));
+        }
+
+        [Fact]
+        public void AServiceErrorOnAdding_IsShownWithTheLog_AndEndsTheRun()
+        {
+            var mails = new List<MailItem> { _outlook.AddMail(Eml.Write(Eml.Unique("Unknown project"))), _outlook.AddMail(Eml.Write(Eml.Unique("Never"))) };
+            var progress = new frmProgressSimple();
+            var unknown = new Project(Guid.NewGuid(), "P-0", "Gone");
+            var worker = new MailSavingLogicWorker(Service.Settings(), new MailSavingLogicParameters(progress, mails, unknown, string.Empty));
+            string message = null, log = null;
+
+            using (new DialogDriver().On<frmMailSendError>(f =>
+            {
+                message = DialogDriver.Find(f, "txtMessage").Text;
+                log = DialogDriver.Find(f, "txtLog").Text;
+                DialogDriver.Click(f, "btnOK");
+            }))
+            {
+                progress.ShowAndStartWorker(worker.DoWork, null);
+            }
+
+            Assert.False(worker.Result);
+            Assert.Contains(new ApiHelper().AddEmail(Service.Settings(), new Mail { ProjectId = unknown.Id }.ToXml()).Errors[0].Message, message);
+            Assert.StartsWith("Adding e-mail 'Unknown project", log);
+            Assert.DoesNotContain("Never", log);
         }
 
         [Fact]
