@@ -45,7 +45,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Selection : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface Inspectors

@@ -149,7 +149,6 @@ namespace OutlookStandIn
 
         public OutlookList(IEnumerable items) { _items = items.Cast<object>().ToList(); }
 
-        public int Count => _items.Count;
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
