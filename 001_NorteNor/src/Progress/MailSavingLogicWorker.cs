@@ -107,10 +107,8 @@ namespace NorteNor.Progress
             mail.RecordState = Mail.Constants.RecordSateDraft;
 
             ApiResult addResult = _apiHelper.AddEmail(_pluginSettings, mail.ToXml());
-            if (addResult.ReturnedError)
+            if (ShowIfFailed(addResult, mail, "Adding the e-mail failed."))
             {
-                Log("Adding the e-mail failed.");
-                ErrorHelper.MailSendError(Invoker, addResult, mail.Subject, _log.ToString());
                 return false;
             }
 
@@ -157,10 +155,8 @@ namespace NorteNor.Progress
             }
 
             ApiResult getResult = _apiHelper.GetEmail(_pluginSettings, mail.Id);
-            if (getResult.ReturnedError)
+            if (ShowIfFailed(getResult, mail, "Reading the e-mail back failed."))
             {
-                Log("Reading the e-mail back failed.");
-                ErrorHelper.MailSendError(Invoker, getResult, mail.Subject, _log.ToString());
                 return false;
             }
 
@@ -168,10 +164,8 @@ namespace NorteNor.Progress
             mail.RecordState = Mail.Constants.RecordSateActive;
 
             ApiResult updateResult = _apiHelper.UpdateEmail(_pluginSettings, mail.ToXml());
-            if (updateResult.ReturnedError)
+            if (ShowIfFailed(updateResult, mail, "Updating the e-mail failed."))
             {
-                Log("Updating the e-mail failed.");
-                ErrorHelper.MailSendError(Invoker, updateResult, mail.Subject, _log.ToString());
                 return false;
             }
 
@@ -211,6 +205,19 @@ namespace NorteNor.Progress
                 attach.ReleaseCom(Invoker);
                 _unreleased.Remove(attach);
             }
+        }
+
+        /// <summary>
+        /// An error of a call about the mail ends the run: it is shown with the log of the steps so far.
+        /// </summary>
+        private bool ShowIfFailed(ApiResult result, Mail mail, string step)
+        {
+            if (result.ReturnedError)
+            {
+                Log(step);
+                ErrorHelper.MailSendError(Invoker, result, mail.Subject, _log.ToString());
+            }
+            return result.ReturnedError;
         }
 
         private void OnUiThread(MethodInvoker action)
