@@ -14,6 +14,9 @@ python3 "$root/stubs/telretor/server.py" --port 8443 --data "$data" \
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 until (exec 3<>/dev/tcp/127.0.0.1/8443) 2>/dev/null; do kill -0 $server; sleep 0.2; done
+# Twice: Mono's BTLS store names a certificate by its subject, so when the service made a new one (a
+# fresh telretor-data/), the first run only drops the old one of that name and the second adds it.
+cert-sync --quiet --user "$data/cert.pem"
 cert-sync --quiet --user "$data/cert.pem"
 
 mono "$host" "$@"

@@ -156,10 +156,12 @@ namespace NorteNor
                                 ErrorHelper.SettingsSaveError(ex);
                             }
                         }
+                        frm.Dispose();
                     }
                     else
                     {
                         SomeLog.Info("User cancelled Settings form. Aborting workflow.");
+                        frm.Dispose();
                         // Abort 'Save To' workflow. 
                         return false;
                     }
@@ -244,6 +246,7 @@ namespace NorteNor
                             // the catch below turns into an error dialog.
                             mailsSaved = StartMailSavingLogic(mailItems, frm.SelectedProject, frm.Note);
                         }
+                        frm.Dispose();
                     }
                 }
             }

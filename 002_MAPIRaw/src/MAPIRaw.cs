@@ -25,6 +25,8 @@ namespace MAPIRaw
         [DllImport("mapi32.dll")]
         private static extern int MAPIFreeBuffer(IntPtr lpBuffer);
 
+        private bool _disposed;
+
         private const uint MAPI_UNICODE = 0x80000000;
         private const uint PT_ERROR = 0x000A;
         private const uint PR_SMTP_ADDRESS_W = 0x39FE001F;
@@ -88,8 +90,8 @@ namespace MAPIRaw
             
             
             // A null pointer requests MAPI's default initialization; each call must be matched by
-            // exactly one MAPIUninitialize.
-            MAPIInitialize((byte*)0);
+            // exactly one MAPIUninitialize. A failure throws, so no instance is left to uninitialize.
+            Marshal.ThrowExceptionForHR(MAPIInitialize((byte*)0));
 
         }
 
@@ -100,10 +102,10 @@ namespace MAPIRaw
         // http://msdn.microsoft.com/en-us/library/fs2xkftw(v=vs.110).aspx
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
         {
-            // Only the public Dispose passes true, so MAPI is shut down on explicit disposal.
-            if (t)
+            // Only the public Dispose passes true, so MAPI is shut down on explicit disposal, once.
+            if (t && !_disposed)
             {
-
+                _disposed = true;
 
                 MAPIUninitialize();
                 

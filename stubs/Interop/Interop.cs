@@ -9,7 +9,7 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlMailRecipientType { olTo = 1, olCC = 2, olBCC = 3 }
 
-    public enum OlAddressEntryUserType { olExchangeUserAddressEntry = 0, olExchangeDistributionListAddressEntry = 1, olSmtpAddressEntry = 30 }
+    public enum OlAddressEntryUserType { olExchangeUserAddressEntry = 0, olExchangeDistributionListAddressEntry = 1, olExchangeRemoteUserAddressEntry = 5, olSmtpAddressEntry = 30 }
 
     public enum OlDisplayType { olUser = 0, olDistList = 1, olPrivateDistList = 5 }
 

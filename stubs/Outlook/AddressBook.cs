@@ -7,12 +7,12 @@ using Microsoft.Office.Interop.Outlook;
 
 namespace OutlookStandIn
 {
-    /// <summary>An address entry: SMTP, or an Exchange user or list of the directory file; also its recipients' PropertyAccessor.</summary>
+    /// <summary>An address entry: SMTP, or an Exchange user, remote user or list of the directory file; also its recipients' PropertyAccessor.</summary>
     internal sealed class OutlookAddressEntry : AddressEntry, PropertyAccessor, ExchangeUser, ExchangeDistributionList
     {
         private readonly string _kind;
 
-        /// <summary>kind: "user" or "list" for Exchange entries, null for SMTP ones.</summary>
+        /// <summary>kind: "user", "remote" (a remote user, a mail contact) or "list" for Exchange entries, null for SMTP ones.</summary>
         public OutlookAddressEntry(string name, string smtpAddress, string kind = null)
         {
             _kind = kind;
@@ -29,25 +29,26 @@ namespace OutlookStandIn
 
         internal bool IsUser => _kind == "user";
         internal bool IsList => _kind == "list";
+        internal bool IsRemote => _kind == "remote";
 
         public string Address { get; }
         public OlAddressEntryUserType AddressEntryUserType => IsUser ? OlAddressEntryUserType.olExchangeUserAddressEntry
-            : IsList ? OlAddressEntryUserType.olExchangeDistributionListAddressEntry : OlAddressEntryUserType.olSmtpAddressEntry;
+            : IsRemote ? OlAddressEntryUserType.olExchangeRemoteUserAddressEntry : IsList ? OlAddressEntryUserType.olExchangeDistributionListAddressEntry : OlAddressEntryUserType.olSmtpAddressEntry;
         public OlObjectClass Class => OlObjectClass.olAddressEntry;
         public OlDisplayType DisplayType => IsList ? OlDisplayType.olDistList : OlDisplayType.olUser;
         public string ID { get; }
         public string Name { get; }
         public string Type => _kind != null ? "EX" : "SMTP";
         public string PrimarySmtpAddress { get; }
-        public ExchangeUser GetExchangeUser() => IsUser ? this : null;
+        public ExchangeUser GetExchangeUser() => IsUser || IsRemote ? this : null;
         public ExchangeDistributionList GetExchangeDistributionList() => IsList ? this : null;
 
         /// <summary>For Exchange entries a new COM object answering IMAPIProp.GetProps.</summary>
         public object MAPIOBJECT => _kind == null ? null : ComWrapper.Wrap<object>(new MapiProp(this));
 
-        /// <summary>PR_SMTP_ADDRESS of SMTP entries and Exchange users.</summary>
+        /// <summary>PR_SMTP_ADDRESS of SMTP entries and Exchange users; a remote user's recipient row lacks it.</summary>
         public object GetProperty(string SchemaName) =>
-            !IsList && PrimarySmtpAddress.Length > 0 && SchemaName.Equals("http://schemas.microsoft.com/mapi/proptag/0x39FE001E", StringComparison.OrdinalIgnoreCase)
+            !IsList && !IsRemote && PrimarySmtpAddress.Length > 0 && SchemaName.Equals("http://schemas.microsoft.com/mapi/proptag/0x39FE001E", StringComparison.OrdinalIgnoreCase)
                 ? PrimarySmtpAddress : throw new COMException("The property cannot be found: " + SchemaName, unchecked((int)0x8004010F));
     }
 
@@ -63,7 +64,7 @@ namespace OutlookStandIn
         int GetProps(IntPtr lpPropTagArray, uint ulFlags, out uint lpcValues, out IntPtr lppPropArray);
     }
 
-    /// <summary>An Exchange entry's MAPI object: PR_SMTP_ADDRESS_W (users), PR_EMS_AB_PROXY_ADDRESSES.</summary>
+    /// <summary>An Exchange entry's MAPI object: PR_SMTP_ADDRESS_W (users, remote users), PR_EMS_AB_PROXY_ADDRESSES.</summary>
     [ComVisible(true)]
     public sealed class MapiProp : IMAPIProp
     {
@@ -86,7 +87,7 @@ namespace OutlookStandIn
         {
             int count = Marshal.ReadInt32(lpPropTagArray);
             uint[] tags = Enumerable.Range(1, count).Select(i => (uint)Marshal.ReadInt32(lpPropTagArray, 4 * i)).ToArray();
-            string[][] values = tags.Select(t => t == 0x39FE001F && _entry.IsUser ? new[] { _entry.PrimarySmtpAddress }
+            string[][] values = tags.Select(t => t == 0x39FE001F && !_entry.IsList ? new[] { _entry.PrimarySmtpAddress }
                 : t == 0x800F101F ? new[] { "SMTP:" + _entry.PrimarySmtpAddress, "X500:" + _entry.Address } : null).ToArray();
             // One block: x64 SPropValues (24 bytes), then per value its string pointers and strings, 8-aligned.
             Func<string, int> stringSize = text => (2 * text.Length + 9) / 8 * 8;

@@ -17,10 +17,11 @@ namespace OutlookStandIn
             {
                 var popup = (BarPopup)standard.Controls.Add(MsoControlType.msoControlPopup, 31224, null, null, true);
                 popup.Caption = "Accounts";
+                int number = 0;
                 foreach (OutlookAccount account in ((OutlookApplication)accountsOf.Application).Accounts)
                 {
                     var button = (BarButton)popup.Controls.Add(MsoControlType.msoControlButton, null, null, null, true);
-                    button.Caption = account.Name;
+                    button.Caption = "&" + ++number + " " + account.Name; // numbered as in Outlook 2003: "&1 Name"
                     button.Click += (CommandBarButton ctrl, ref bool cancel) => accountsOf.PickedAccount = account;
                 }
             }

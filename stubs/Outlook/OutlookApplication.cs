@@ -31,7 +31,7 @@ namespace OutlookStandIn
             }
             foreach (string[] line in (directoryFile == null ? new string[0] : File.ReadAllLines(directoryFile)).Select(l => l.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)))
             {
-                if (line.Length == 3 && (line[0] == "user" || line[0] == "list"))
+                if (line.Length == 3 && (line[0] == "user" || line[0] == "remote" || line[0] == "list"))
                 {
                     _directory[line[1]] = new OutlookAddressEntry(line[2], line[1], line[0]);
                 }

@@ -16,21 +16,21 @@ namespace NorteNor.Tests
         [Theory]
         [InlineData("16.0.0.0")]
         [InlineData("11.0.0.0")]
-        public void ExchangeUserAndList_AreSavedWithTheirSmtpAddresses_AnUnresolvedRecipientAsNotRetrieved(string version)
+        public void ExchangeUserRemoteUserAndList_AreSavedWithTheirSmtpAddresses_AnUnresolvedRecipientAsNotRetrieved(string version)
         {
             string directory = Path.GetTempFileName();
-            File.WriteAllLines(directory, new[] { "user ann@corp.example Ann Lee", "list sales@corp.example Sales" });
+            File.WriteAllLines(directory, new[] { "user ann@corp.example Ann Lee", "remote eve@partner.example Eve Park", "list sales@corp.example Sales" });
             var outlook = new OutlookApplication(version, new[] { "Ann Lee=ann@acme.example" }, directory, null);
             var controller = new Controller(new OutlookHelper(outlook));
             string subject = Eml.Unique("Exchange " + version);
-            MailItem mail = outlook.AddMail(Eml.Write(subject, to: "Ann Lee <ann@corp.example>, nobody", cc: "Sales <sales@corp.example>"));
+            MailItem mail = outlook.AddMail(Eml.Write(subject, to: "Ann Lee <ann@corp.example>, Eve Park <eve@partner.example>, nobody", cc: "Sales <sales@corp.example>"));
 
             using (new DialogDriver().LogIn().AddTo("P-100"))
             {
                 Assert.True(controller.StartAddToTelretorWorkflow(new List<MailItem> { mail }));
             }
 
-            Assert.Equal("ann@corp.example;" + OutlookHelper.Constants.NotRetrievedEmailAddress, Service.Record(subject)["To"].InnerText);
+            Assert.Equal("ann@corp.example;eve@partner.example;" + OutlookHelper.Constants.NotRetrievedEmailAddress, Service.Record(subject)["To"].InnerText);
             Assert.Equal("sales@corp.example", Service.Record(subject)["CC"].InnerText);
         }
     }

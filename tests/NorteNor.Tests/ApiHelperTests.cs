@@ -87,16 +87,18 @@ namespace NorteNor.Tests
         }
 
         [Fact]
-        public void UnreachableServiceOrMissingFile_GiveTheExceptionsMessage()
+        public void UnreachableServiceOrMissingFile_GiveTheExceptionsMessage_AlsoWhenSendingAMail()
         {
             PluginSettings unreachable = Service.Settings();
             unreachable.BaseUrl = "localhost:1";
 
             ApiResult result = _api.CheckCredentials(unreachable);
+            ApiResult adding = _api.AddEmail(unreachable, Draft(0));
             ApiResult missingFile = _api.UploadAttachment(Service.Settings(), "x.txt", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), AddMail(1).Id);
 
             Assert.True(result.ReturnedError);
             Assert.NotEmpty(result.Ex.Message);
+            Assert.IsType<System.Net.WebException>(adding.Ex);
             Assert.IsType<FileNotFoundException>(missingFile.Ex);
         }
 

@@ -35,10 +35,9 @@ namespace NorteNor.Bo
             {
                 invoker.Invoke(new MethodInvoker(delegate
                                                      {
-                                                         // In the marshalled path a failed save is only
-                                                         // logged and never reaches the caller, unlike the
-                                                         // direct path below, which lets the exception
-                                                         // propagate.
+                                                         // In the marshalled path a failed save is logged
+                                                         // and rethrown; Invoke hands it to the caller, as
+                                                         // the direct path below does.
                                                          try
                                                          {
                                                              SomeLog.Info("_attachment.SaveAsFile(filePath); (in invoker)");
@@ -49,6 +48,7 @@ namespace NorteNor.Bo
                                                          {
                                                              SomeLog.Info("_attachment.SaveAsFile(filePath); (in invoker) Failed!");
                                                              SomeLog.Info(ex.ToString());
+                                                             throw;
                                                          }
                                                      }));
             }

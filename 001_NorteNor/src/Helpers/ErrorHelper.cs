@@ -116,6 +116,7 @@ namespace NorteNor.Helpers
         {
             var frm = new frmMailSendError(errorMessage, errorLog);
             frm.ShowDialog();
+            frm.Dispose();
         }
 
         /// <summary>

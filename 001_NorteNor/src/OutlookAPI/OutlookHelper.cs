@@ -490,8 +490,8 @@ namespace NorteNor.OutlookAPI
                     foreach (CommandBarControl mc in cbp.Controls)
                     {
                         SomeLog.InfoFormat("mc.Caption = {0}", mc.Caption);
-                        // Captions that contain a space have leading spaces trimmed before
-                        // comparison. Other captions are compared unchanged.
+                        // Captions are numbered ("&1 Account Name"): the text after the first space
+                        // is the account name. Captions without a space are compared unchanged.
                         int intLoc = mc.Caption.IndexOf(" ");
 
 
@@ -499,7 +499,7 @@ namespace NorteNor.OutlookAPI
                         if (intLoc >= 0)
                         {
                             SomeLog.Info("intLoc >= 0");
-                            strAccountBtnName = mc.Caption.TrimStart(new[] { ' ' });
+                            strAccountBtnName = mc.Caption.Substring(intLoc + 1);
 
                             SomeLog.InfoFormat("strAccountBtnName = {0}", strAccountBtnName);
                         }
@@ -621,9 +621,9 @@ namespace NorteNor.OutlookAPI
                     {
                         SomeLog.InfoFormat("addressEntry.Address = {0}", addressEntry.Address ?? string.Empty);
                         SomeLog.InfoFormat("addressEntry.Name = {0}", addressEntry.Name ?? string.Empty);
-                        SomeLog.InfoFormat("addressEntry.DisplayType", addressEntry.DisplayType);
-                        SomeLog.InfoFormat("addressEntry.Class", addressEntry.Class);
-                        SomeLog.InfoFormat("addressEntry.ID", addressEntry.ID);
+                        SomeLog.InfoFormat("addressEntry.DisplayType = {0}", addressEntry.DisplayType);
+                        SomeLog.InfoFormat("addressEntry.Class = {0}", addressEntry.Class);
+                        SomeLog.InfoFormat("addressEntry.ID = {0}", addressEntry.ID);
                     }
                     catch (Exception exception)
                     {
@@ -634,7 +634,7 @@ namespace NorteNor.OutlookAPI
                     if (OutlookHelper.Instance.IsNotOutlook2003)
                     {
                         SomeLog.InfoFormat("addressEntry.AddressEntryUserType = {0}", addressEntry.AddressEntryUserType);
-                        if (addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry)
+                        if (addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry || addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry)
                         {
                             SomeLog.Info("if (addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry)");
                             address = addressEntry.GetExchangeUser().PrimarySmtpAddress;
@@ -748,8 +748,12 @@ namespace NorteNor.OutlookAPI
 
                 SomeLog.Info("result = nameSpace.GetAddressEntryFromID(entryId).GetExchangeUser().PrimarySmtpAddress;");
                 // The result is read through GetExchangeUser, so it is meaningful only for an
-                // Exchange account.
-                result = nameSpace.GetAddressEntryFromID(entryId).GetExchangeUser().PrimarySmtpAddress;
+                // Exchange account; for any other account it stays empty.
+                ExchangeUser exchangeUser = nameSpace.GetAddressEntryFromID(entryId).GetExchangeUser();
+                if (exchangeUser != null)
+                {
+                    result = exchangeUser.PrimarySmtpAddress;
+                }
 
             }
             else

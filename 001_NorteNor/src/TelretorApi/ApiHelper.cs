@@ -140,7 +140,17 @@ namespace NorteNor.TelretorApi
                         // ContentLength must be set before GetRequestStream is called, because
                         // HttpWebRequest rejects header changes once the body stream is open.
                         req.ContentLength = bytesToSend.Length;
-                        req.GetRequestStream().Write(bytesToSend, 0, bytesToSend.Length);
+                        try
+                        {
+                            using (Stream requestStream = req.GetRequestStream())
+                            {
+                                requestStream.Write(bytesToSend, 0, bytesToSend.Length);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            result = new ApiResult(ex);
+                        }
                     }
                     else
                     {
@@ -167,7 +177,6 @@ namespace NorteNor.TelretorApi
                         {
                             var respXml = new XmlDocument();
                             respXml.Load(resp.GetResponseStream());
-                            resp.Close();
                             result.Response = respXml;
 
                             result.CollectWarnings(respXml);
@@ -176,6 +185,11 @@ namespace NorteNor.TelretorApi
                     catch (Exception ex)
                     {
                         result = new ApiResult(ex);
+                    }
+                    finally
+                    {
+                        if (resp != null)
+                            resp.Close();
                     }
                 }
 
