@@ -18,7 +18,7 @@ namespace NorteNor
     [ProgId("NorteNor.Connect")]
     public class Connect : IDTExtensibility2
     {
-        protected static readonly ISomeLog SomeLog = LogHelper.GetLog();
+        protected static readonly ILog Log = LogHelper.GetLog();
 
         public static class Constants
         {
@@ -49,7 +49,7 @@ namespace NorteNor
 
         public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
         {
-            SomeLog.Info("OnConnection");
+            Log.Info("OnConnection");
             _application = (Application)application;
             _helper = new OutlookHelper(_application);
             _controller = new Controller(_helper);
@@ -65,7 +65,7 @@ namespace NorteNor
 
         public void OnStartupComplete(ref Array custom)
         {
-            SomeLog.Info("OnStartupComplete");
+            Log.Info("OnStartupComplete");
             if (!_helper.NoActioveExplorer)
             {
                 _helper.AddCommandBar(Constants.ToolBarName);
@@ -86,7 +86,7 @@ namespace NorteNor
 
         public void OnBeginShutdown(ref Array custom)
         {
-            SomeLog.Info("OnBeginShutdown");
+            Log.Info("OnBeginShutdown");
             if (_inspectors != null)
             {
                 _inspectors.NewInspector -= NewInspector;

@@ -21,7 +21,7 @@ namespace NorteNor
     /// </summary>
     public class Controller
     {
-        protected static readonly ISomeLog SomeLog = LogHelper.GetLog();
+        protected static readonly ILog Log = LogHelper.GetLog();
         #region Variables
 
         private OutlookHelper _helper;
@@ -81,13 +81,13 @@ namespace NorteNor
 
             if (form.DialogResult == DialogResult.OK)
             {
-                SomeLog.Info("Saving credentials (except password) to registry.");
+                Log.Info("Saving credentials (except password) to registry.");
 
                 System.Exception ex = _pluginSettings.SaveToRegistry();  // Save document library url, email and user domain to registry
 
                 if (ex != null)
                 {
-                    SomeLog.InfoFormat("Failed to save settings to registry{0}Exception Details:{0}{1}", Environment.NewLine, ex.ToString());
+                    Log.InfoFormat("Failed to save settings to registry{0}Exception Details:{0}{1}", Environment.NewLine, ex.ToString());
 
                     ErrorHelper.SettingsSaveError(ex);
                 }
@@ -112,14 +112,14 @@ namespace NorteNor
 
             try
             {
-                SomeLog.InfoFormat("Starting Add To Telretor workflow for {0} mail items", mailItems.Count);
+                Log.InfoFormat("Starting Add To Telretor workflow for {0} mail items", mailItems.Count);
 
                 /*
                  * Check if user is logged in by credentials check with 'dummy' method.
                  */
                 if (!AreUserCredentialsValid(_pluginSettings))
                 {
-                    SomeLog.Info("Credentials are invalid. Showing Settings form.");
+                    Log.Info("Credentials are invalid. Showing Settings form.");
 
                     /*
                      * If credentials are not set or invalid 
@@ -133,7 +133,7 @@ namespace NorteNor
 
                     if (dlgRes == DialogResult.OK)
                     {
-                        SomeLog.Info("User entered valid credentials.");
+                        Log.Info("User entered valid credentials.");
 
                         passedCredentialsCheck = true;
 
@@ -143,7 +143,7 @@ namespace NorteNor
 
                         if (frm.RememberMe)
                         {
-                            SomeLog.Info("Saving credentials (except password) to registry.");
+                            Log.Info("Saving credentials (except password) to registry.");
 
                             // The password is left out. Without "remember me" it lives only in
                             // memory for this run.
@@ -151,7 +151,7 @@ namespace NorteNor
 
                             if (ex != null)
                             {
-                                SomeLog.InfoFormat("Failed to save settings to registry{0}Exception Details:{0}{1}", Environment.NewLine, ex);
+                                Log.InfoFormat("Failed to save settings to registry{0}Exception Details:{0}{1}", Environment.NewLine, ex);
 
                                 ErrorHelper.SettingsSaveError(ex);
                             }
@@ -160,7 +160,7 @@ namespace NorteNor
                     }
                     else
                     {
-                        SomeLog.Info("User cancelled Settings form. Aborting workflow.");
+                        Log.Info("User cancelled Settings form. Aborting workflow.");
                         frm.Dispose();
                         // Abort 'Save To' workflow. 
                         return false;
@@ -178,11 +178,11 @@ namespace NorteNor
                 {
                     Cursor.Current = Cursors.WaitCursor;
 
-                    SomeLog.Info("Getting project list.");
+                    Log.Info("Getting project list.");
 
                     projectsApiResult = _apiHelper.GetProjectList(_pluginSettings);
 
-                    SomeLog.Info("Project list fetched successfully.");
+                    Log.Info("Project list fetched successfully.");
                 }
                 finally
                 {
@@ -193,40 +193,40 @@ namespace NorteNor
 
                 if (projectsApiResult.ReturnedError)
                 {
-                    SomeLog.Fatal("Failed to get project list. Showing error to user and aborting workflow.");
+                    Log.Fatal("Failed to get project list. Showing error to user and aborting workflow.");
                     // Something went wrong, show error message to the user and return.
                     ErrorHelper.ShowStandardError(projectsApiResult);
                 }
                 else
                 {
-                    SomeLog.Info("Deserializing project list xml into List<Project>.");
+                    Log.Info("Deserializing project list xml into List<Project>.");
                     
                     List<Project> projects = Project.GetFromApiResult(projectsApiResult);
                     
                     if (projects.Count == 0)
                     {
-                        SomeLog.Info("Project count is 0. Displaying error to user and aborting workflow.");
+                        Log.Info("Project count is 0. Displaying error to user and aborting workflow.");
                         // An empty favourites list ends the workflow with mailsSaved still false.
                         ErrorHelper.NoFavoriteProjectsError();
                     }
                     else
                     {
-                        SomeLog.InfoFormat("Deserialization into List<Project> succeeded. Project count: {0}", projects.Count);
+                        Log.InfoFormat("Deserialization into List<Project> succeeded. Project count: {0}", projects.Count);
 
                         // Project list is received successfully, start 'Save To' form workflow.
-                        SomeLog.Info("Displaying Add To Telretor form.");
+                        Log.Info("Displaying Add To Telretor form.");
 
                         frmAddToTelretor frm = new frmAddToTelretor(projects, _pluginSettings.LastSelectedProject);
 
                         if (frm.ShowDialog() == DialogResult.OK)
                         {
-                            SomeLog.InfoFormat("User accpted form. Selected project guid: {0} name: {1}", frm.SelectedProject.Id, frm.SelectedProject.Name);
+                            Log.InfoFormat("User accpted form. Selected project guid: {0} name: {1}", frm.SelectedProject.Id, frm.SelectedProject.Name);
 
                             //'Save To' form is accepted, start 'Save To' logic:
                             //- Save last selected project
                             _pluginSettings.LastSelectedProject = frm.SelectedProject.Id;
 
-                            SomeLog.Info("Saving selected project id in registry.");
+                            Log.Info("Saving selected project id in registry.");
 
                             // Only the project id is written here, so declining "remember me"
                             // never causes the credentials to be stored as a side effect.
@@ -234,13 +234,13 @@ namespace NorteNor
 
                             if (ex != null)
                             {
-                                SomeLog.InfoFormat("Failed to save selected project to registry{0}Exception Details:{0}{1}", Environment.NewLine, ex);
+                                Log.InfoFormat("Failed to save selected project to registry{0}Exception Details:{0}{1}", Environment.NewLine, ex);
 
                                 ErrorHelper.SettingsSaveError_JustProject(ex);
                             }
 
                             //- Call 'Save To' logic method
-                            SomeLog.Info("Calling StartMailSavingLogic");
+                            Log.Info("Calling StartMailSavingLogic");
 
                             // frm.Note is passed as is. StartMailSavingLogic throws on null, which
                             // the catch below turns into an error dialog.
@@ -252,7 +252,7 @@ namespace NorteNor
             }
             catch (System.Exception exc)
             {
-                SomeLog.Fatal("Unhandled exception occured.", exc);
+                Log.Fatal("Unhandled exception occured.", exc);
 
                 ErrorHelper.ShowStandardError(exc.ToString());
             }
@@ -342,11 +342,11 @@ namespace NorteNor
                 // above.
                 currentMail.Save();
 
-                SomeLog.Info("Starting 'Send And Add To Telretor' workflow.");
+                Log.Info("Starting 'Send And Add To Telretor' workflow.");
 
                 if (StartAddToTelretorWorkflow(new List<MailItem>() { currentMail }))
                 {
-                    SomeLog.Info("Sending mail.");
+                    Log.Info("Sending mail.");
 
                     try
                     {
@@ -362,7 +362,7 @@ namespace NorteNor
             }
             catch (System.Exception exc)
             {
-                SomeLog.Fatal("Unhandled exception occured.", exc);
+                Log.Fatal("Unhandled exception occured.", exc);
                 
                 ErrorHelper.ShowStandardError(exc.ToString());
             }
@@ -412,13 +412,13 @@ namespace NorteNor
                 throw new ArgumentNullException("notes");
             }
 
-            SomeLog.InfoFormat("Preparing to start mail saving logic. Mail count: {0}, selected project guid {1}, notes '{2}'", mailItems.Count, selectedProject.Id, notes);
+            Log.InfoFormat("Preparing to start mail saving logic. Mail count: {0}, selected project guid {1}, notes '{2}'", mailItems.Count, selectedProject.Id, notes);
 
             /*
              * Create the proper form for progress representation.
              * By default it is a simple modal window.
              * */
-            SomeLog.Info("Creating progress presenter.");
+            Log.Info("Creating progress presenter.");
 
             IProgressRepresenter progressRepresenter = new frmProgressSimple();
 
@@ -427,7 +427,7 @@ namespace NorteNor
              * between the worker and UI thread via ThreadStart pattern.
              * */
 
-            SomeLog.Info("Initializing MailSavingLogicParameters instance.");
+            Log.Info("Initializing MailSavingLogicParameters instance.");
 
             MailSavingLogicParameters datacontainer = new MailSavingLogicParameters(progressRepresenter, mailItems, selectedProject, notes);
 
@@ -435,7 +435,7 @@ namespace NorteNor
              * Initialize object capable to handle the progress.
              * */
 
-            SomeLog.Info("Creating MailSavingLogicWorker.");
+            Log.Info("Creating MailSavingLogicWorker.");
 
             MailSavingLogicWorker mailSavingLogicWorker = new MailSavingLogicWorker(_pluginSettings, datacontainer);
 
@@ -445,7 +445,7 @@ namespace NorteNor
              * Data storage is object, in order to be able to make it null.
              * */
 
-            SomeLog.Info("Starting worker by progress presenter (progressRepresenter.ShowAndStartWorker).");
+            Log.Info("Starting worker by progress presenter (progressRepresenter.ShowAndStartWorker).");
 
             // The data container was already given to the worker's constructor, so the thread
             // argument is null. Result is read only after this blocking call returns.

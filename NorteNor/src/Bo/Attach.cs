@@ -12,7 +12,7 @@ namespace NorteNor.Bo
     /// </summary>
     public class Attach
     {
-        protected static readonly ISomeLog SomeLog = LogHelper.GetLog();
+        protected static readonly ILog Log = LogHelper.GetLog();
 
         private Microsoft.Office.Interop.Outlook.Attachment _attachment;
         public string FileName;
@@ -27,7 +27,7 @@ namespace NorteNor.Bo
 
         public void SaveAsFile(Control invoker, string filePath)
         {
-            SomeLog.Info("Entering public void SaveAsFile(Control invoker, string filePath)");
+            Log.Info("Entering public void SaveAsFile(Control invoker, string filePath)");
 
             // When called off the UI thread the save is marshalled through the invoker's thread;
             // with a null invoker it runs on the calling thread.
@@ -40,21 +40,21 @@ namespace NorteNor.Bo
                                                          // the direct path below does.
                                                          try
                                                          {
-                                                             SomeLog.Info("_attachment.SaveAsFile(filePath); (in invoker)");
+                                                             Log.Info("_attachment.SaveAsFile(filePath); (in invoker)");
                                                              _attachment.SaveAsFile(filePath);
-                                                             SomeLog.Info("_attachment.SaveAsFile(filePath) (in invoker); Suceeded!");
+                                                             Log.Info("_attachment.SaveAsFile(filePath) (in invoker); Suceeded!");
                                                          }
                                                          catch (System.Exception ex)
                                                          {
-                                                             SomeLog.Info("_attachment.SaveAsFile(filePath); (in invoker) Failed!");
-                                                             SomeLog.Info(ex.ToString());
+                                                             Log.Info("_attachment.SaveAsFile(filePath); (in invoker) Failed!");
+                                                             Log.Info(ex.ToString());
                                                              throw;
                                                          }
                                                      }));
             }
             else
             {
-                SomeLog.Info("_attachment.SaveAsFile(filePath);");
+                Log.Info("_attachment.SaveAsFile(filePath);");
                 _attachment.SaveAsFile(filePath);
             }
         }
@@ -65,12 +65,12 @@ namespace NorteNor.Bo
         /// </summary>
         public void ReleaseCom(Control invoker)
         {
-            SomeLog.Info("Entering public void ReleaseCom(Control invoker)");
+            Log.Info("Entering public void ReleaseCom(Control invoker)");
             // The field is not cleared after release, so a second call would call ReleaseComObject
             // again on the same wrapper.
             if (_attachment != null)
             {
-                SomeLog.Info("(_attachment != null");
+                Log.Info("(_attachment != null");
                 if (invoker != null && invoker.InvokeRequired)
                 {
                     invoker.Invoke(new MethodInvoker(delegate
@@ -79,20 +79,20 @@ namespace NorteNor.Bo
                                                              // marshalled path is logged and swallowed.
                                                              try
                                                              {
-                                                                 SomeLog.Info("Marshal.ReleaseComObject(_attachment); (in invoker)");
+                                                                 Log.Info("Marshal.ReleaseComObject(_attachment); (in invoker)");
                                                                  Marshal.ReleaseComObject(_attachment);
-                                                                 SomeLog.Info("Marshal.ReleaseComObject(_attachment); (in invoker) SUCEEDED");
+                                                                 Log.Info("Marshal.ReleaseComObject(_attachment); (in invoker) SUCEEDED");
                                                              }
                                                              catch (System.Exception ex)
                                                              {
-                                                                 SomeLog.Info("Marshal.ReleaseComObject(_attachment); (in invoker) FAILED");
-                                                                 SomeLog.Info(ex.ToString());
+                                                                 Log.Info("Marshal.ReleaseComObject(_attachment); (in invoker) FAILED");
+                                                                 Log.Info(ex.ToString());
                                                              }
                                                          }));
                 }
                 else
                 {
-                    SomeLog.Info(" Marshal.ReleaseComObject(_attachment);");
+                    Log.Info(" Marshal.ReleaseComObject(_attachment);");
                     Marshal.ReleaseComObject(_attachment);
                 }
             }

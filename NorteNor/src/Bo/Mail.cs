@@ -17,7 +17,7 @@ namespace NorteNor.Bo
     /// </summary>
     public class Mail
     {
-        protected static readonly ISomeLog SomeLog = LogHelper.GetLog();
+        protected static readonly ILog Log = LogHelper.GetLog();
 
         public static class Constants
         {
@@ -221,19 +221,19 @@ namespace NorteNor.Bo
         /// </summary>
         public static Mail FromMailItem(MailItem mailItem)
         {
-            SomeLog.Info("Entering public static Mail FromMailItem(MailItem mailItem)");
+            Log.Info("Entering public static Mail FromMailItem(MailItem mailItem)");
             var result = new Mail();
 
-            SomeLog.Info("retieving recieved/sent date");
+            Log.Info("retieving recieved/sent date");
             if (mailItem.Sent)
             {
-                SomeLog.Info("mailItem.Sent == True");
-                SomeLog.InfoFormat("mailItem.SentOn = {0}", mailItem.SentOn);
+                Log.Info("mailItem.Sent == True");
+                Log.InfoFormat("mailItem.SentOn = {0}", mailItem.SentOn);
             }
             else
             {
-                SomeLog.Info("mailItem.Sent == False");
-                SomeLog.InfoFormat("mailItem.ReceivedTime; = {0}", mailItem.ReceivedTime);
+                Log.Info("mailItem.Sent == False");
+                Log.InfoFormat("mailItem.ReceivedTime; = {0}", mailItem.ReceivedTime);
             }
 
 
@@ -242,65 +242,65 @@ namespace NorteNor.Bo
             result._emailRecieveOrSendDate = mailItem.Sent ? mailItem.SentOn : mailItem.ReceivedTime;
             result._emailRecieveOrSendDate = result._emailRecieveOrSendDate.ToUniversalTime();
 
-            SomeLog.Info("retieving subject");
+            Log.Info("retieving subject");
             result._subject = mailItem.Subject ?? string.Empty;
 
-            SomeLog.Info("retieving body");
+            Log.Info("retieving body");
             result._body = mailItem.Body ?? string.Empty;
 
             // Without a sender address the sending account's SMTP address is used, or empty when
             // there is no account.
             if (OutlookHelper.Instance.IsNotOutlook2003)
             {
-                SomeLog.Info("retieving 'from' field");
+                Log.Info("retieving 'from' field");
                 result._from = !string.IsNullOrEmpty(mailItem.SenderEmailAddress) ?
                     mailItem.SenderEmailAddress :
                     (mailItem.SendUsingAccount != null ? mailItem.SendUsingAccount.SmtpAddress : string.Empty);
             }
             else
             {
-                SomeLog.Info("retieving 'from' field (outlook 2003)");
-                SomeLog.InfoFormat("mailItem.SenderEmailAddress = {0}", mailItem.SenderEmailAddress);
-                SomeLog.InfoFormat("Controller.SenderEmailAddressOutlook2003 = {0}", Controller.SenderEmailAddressOutlook2003);
+                Log.Info("retieving 'from' field (outlook 2003)");
+                Log.InfoFormat("mailItem.SenderEmailAddress = {0}", mailItem.SenderEmailAddress);
+                Log.InfoFormat("Controller.SenderEmailAddressOutlook2003 = {0}", Controller.SenderEmailAddressOutlook2003);
                 // The older Outlook path falls back to a sender address kept on Controller.
                 result._from = !string.IsNullOrEmpty(mailItem.SenderEmailAddress)
                                    ? mailItem.SenderEmailAddress
                                    : Controller.SenderEmailAddressOutlook2003;
             }
 
-            SomeLog.Info("retieving mailItem.To");
+            Log.Info("retieving mailItem.To");
             // These values are replaced by FillToCcBccFields just below; they only hold until it
             // runs.
             result._to = mailItem.To ?? string.Empty;
 
-            SomeLog.Info("retieving mailItem.CC");
+            Log.Info("retieving mailItem.CC");
             result._cc = mailItem.CC ?? string.Empty;
 
-            SomeLog.Info("calling FillToCcBccFields(result, mailItem);");
+            Log.Info("calling FillToCcBccFields(result, mailItem);");
             FillToCcBccFields(result, mailItem);
 
-            SomeLog.Info("retieving mailItem.Attachments.Count");
+            Log.Info("retieving mailItem.Attachments.Count");
             // The expected count is taken before the attachment wrappers are built and may differ
             // from what is later uploaded.
             result._expectedFileCount = mailItem.Attachments.Count;
             result._recordState = Constants.RecordSateActive;
 
 
-            SomeLog.Info("start interating through attachments.");
+            Log.Info("start interating through attachments.");
             Attachments attachments = mailItem.Attachments;
             foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in attachments)
             {
-                SomeLog.InfoFormat("attachment.FileName = {0}", attachment.FileName);
-                SomeLog.Info("calling result.Attachments.Add(new Attach(attachment));");
+                Log.InfoFormat("attachment.FileName = {0}", attachment.FileName);
+                Log.Info("calling result.Attachments.Add(new Attach(attachment));");
                 result.Attachments.Add(new Attach(attachment));
             }
 
-            SomeLog.Info("Marshal.ReleaseComObject(attachments);");
+            Log.Info("Marshal.ReleaseComObject(attachments);");
             // Only the collection is released here; each attachment stays referenced by its Attach
             // wrapper.
             Marshal.ReleaseComObject(attachments);
 
-            SomeLog.Info("GC.Collect();GC.WaitForPendingFinalizers();GC.Collect();");
+            Log.Info("GC.Collect();GC.WaitForPendingFinalizers();GC.Collect();");
             // Collect, wait for finalizers, then collect again so COM wrappers freed by finalizers
             // are reclaimed in the same pass.
             GC.Collect();
@@ -308,7 +308,7 @@ namespace NorteNor.Bo
             GC.Collect();
 
 
-            SomeLog.Info("Leaving public static Mail FromMailItem(MailItem mailItem)");
+            Log.Info("Leaving public static Mail FromMailItem(MailItem mailItem)");
             return result;
         }
 
@@ -353,22 +353,22 @@ namespace NorteNor.Bo
         /// </summary>
         private static void FillToCcBccFields(Mail mailToFill, MailItem mailItem)
         {
-            SomeLog.Info("Entering private static void FillToCcBccFields(Mail mailToFill, MailItem mailItem)");
-            SomeLog.Info("Application application = mailItem.Application;");
+            Log.Info("Entering private static void FillToCcBccFields(Mail mailToFill, MailItem mailItem)");
+            Log.Info("Application application = mailItem.Application;");
             Microsoft.Office.Interop.Outlook.Application application = mailItem.Application;
-            SomeLog.Info("NameSpace nameSpace = application.GetNamespace(OutlookHelper.Constants.MapiNamespaceName);");
+            Log.Info("NameSpace nameSpace = application.GetNamespace(OutlookHelper.Constants.MapiNamespaceName);");
             NameSpace nameSpace = application.GetNamespace("MAPI");
-            SomeLog.Info("nameSpace.Logon(string.Empty, string.Empty, false, false);");
+            Log.Info("nameSpace.Logon(string.Empty, string.Empty, false, false);");
             // Logs on to the MAPI namespace without showing a dialog, before the recipient
             // addresses are resolved.
             nameSpace.Logon(string.Empty, string.Empty, false, false);
             var sbTo = new StringBuilder();
             var sbCc = new StringBuilder();
-            SomeLog.Info("IterateRecipients(mailItem, sbTo, sbCc);");
+            Log.Info("IterateRecipients(mailItem, sbTo, sbCc);");
             IterateRecipients(mailItem, sbTo, sbCc);
-            SomeLog.Info("mailToFill.To = sbTo.ToString();");
+            Log.Info("mailToFill.To = sbTo.ToString();");
             mailToFill.To = sbTo.ToString();
-            SomeLog.Info("mailToFill.Cc = sbCc.ToString();");
+            Log.Info("mailToFill.Cc = sbCc.ToString();");
             mailToFill.Cc = sbCc.ToString();
 
             // Any failure here is logged and ignored, leaving From as already set.
@@ -376,22 +376,22 @@ namespace NorteNor.Bo
             {
                 try
                 {
-                    SomeLog.Info("MailItem mailItem1 = mailItem.Reply();");
+                    Log.Info("MailItem mailItem1 = mailItem.Reply();");
                     // Outlook recipient collections are 1-based, so index 1 is the first
                     // recipient.
                     MailItem mailItem1 = mailItem.Reply();
-                    SomeLog.Info("Recipient recipient = mailItem1.Recipients[1];");
+                    Log.Info("Recipient recipient = mailItem1.Recipients[1];");
                     Recipient recipient = mailItem1.Recipients[1];
-                    SomeLog.Info("mailToFill.From = OutlookHelper.GetRecipientAddress(recipient);");
+                    Log.Info("mailToFill.From = OutlookHelper.GetRecipientAddress(recipient);");
                     mailToFill.From = OutlookHelper.GetRecipientAddress(recipient);
-                    SomeLog.InfoFormat("mailToFill.From = {0}", mailToFill.From);
+                    Log.InfoFormat("mailToFill.From = {0}", mailToFill.From);
                 }
                 catch (System.Exception ex)
                 {
-                    SomeLog.InfoFormat("exception {0}", ex.ToString());
+                    Log.InfoFormat("exception {0}", ex.ToString());
                 }
             }
-            SomeLog.Info("Leaving private static void FillToCcBccFields(Mail mailToFill, MailItem mailItem)");
+            Log.Info("Leaving private static void FillToCcBccFields(Mail mailToFill, MailItem mailItem)");
         }
 
         /// <summary>
@@ -399,22 +399,22 @@ namespace NorteNor.Bo
         /// </summary>
         private static void IterateRecipients(MailItem mailItem, StringBuilder sbTo, StringBuilder sbCc)
         {
-            SomeLog.Info("Entering private static void IterateRecipients(MailItem mailItem, StringBuilder sbTo, StringBuilder sbCc)");
+            Log.Info("Entering private static void IterateRecipients(MailItem mailItem, StringBuilder sbTo, StringBuilder sbCc)");
             Recipients recips = mailItem.Recipients;
-            SomeLog.InfoFormat("start iterating recipients. Count = {0}", recips.Count);
+            Log.InfoFormat("start iterating recipients. Count = {0}", recips.Count);
             foreach (Recipient recipient in recips)
             {
-                SomeLog.Info("string address = OutlookHelper.GetRecipientAddress(recipient);");
+                Log.Info("string address = OutlookHelper.GetRecipientAddress(recipient);");
                 string address = OutlookHelper.GetRecipientAddress(recipient);
                 if (recipient.Type == (int)OlMailRecipientType.olTo)
                 {
-                    SomeLog.Info("recipient.Type == 1");
+                    Log.Info("recipient.Type == 1");
                     sbTo.Append(address);
                     sbTo.Append(";");
                 }
                 else if (recipient.Type == (int)OlMailRecipientType.olCC)
                 {
-                    SomeLog.Info("recipient.Type == 2");
+                    Log.Info("recipient.Type == 2");
                     sbCc.Append(address);
                     sbCc.Append(";");
                 }

@@ -11,7 +11,7 @@ namespace NorteNor.Helpers
             
         }
 
-        public static ISomeLog GetLog()
+        public static ILog GetLog()
         {
             return new LogStub();
         }
@@ -21,7 +21,7 @@ namespace NorteNor.Helpers
     /// Appends each entry to a text file in the user's Documents folder, opening and closing the
     /// file on every call.
     /// </summary>
-    public class SimpleTxtFileLog : ISomeLog
+    public class SimpleTxtFileLog : ILog
     {
         
         /// <summary>
@@ -83,7 +83,7 @@ namespace NorteNor.Helpers
     /// <summary>
     /// Accepts every call and writes nothing.
     /// </summary>
-    public class LogStub : ISomeLog
+    public class LogStub : ILog
     {
         public void Info(string str)
         {

@@ -13,7 +13,7 @@ namespace NorteNor.OutlookAPI
 {
     public class OutlookHelper
     {
-        protected static readonly ISomeLog SomeLog = LogHelper.GetLog();
+        protected static readonly ILog Log = LogHelper.GetLog();
         private static OutlookHelper _instance = null;
         #region Constants
 
@@ -92,7 +92,7 @@ namespace NorteNor.OutlookAPI
 
         public OutlookHelper(Microsoft.Office.Interop.Outlook.Application outlookApp)
         {
-            SomeLog.Info("public OutlookHelper(Microsoft.Office.Interop.Outlook.Application outlookApp)");
+            Log.Info("public OutlookHelper(Microsoft.Office.Interop.Outlook.Application outlookApp)");
 
             _buttonStorage = new ButtonStorage();
 
@@ -115,22 +115,22 @@ namespace NorteNor.OutlookAPI
 
             string version = _app.Version;
 
-            SomeLog.InfoFormat("version = {0}", version);
+            Log.InfoFormat("version = {0}", version);
 
             if (!string.IsNullOrEmpty(version))
             {
-                SomeLog.Info("Version.TryParse(version, out _outlookVersion);");
+                Log.Info("Version.TryParse(version, out _outlookVersion);");
                 // On failure TryParse sets _outlookVersion to null, so the check below treats an
                 // unparseable version the same as an empty one.
                 Version.TryParse(version, out _outlookVersion);
 
                 if (_outlookVersion == null)
                 {
-                    SomeLog.Info("_outlookVersion == null");
+                    Log.Info("_outlookVersion == null");
                     return;
                 }
 
-                SomeLog.InfoFormat("Version: Major {0} Minor {1} Build {2}", _outlookVersion.Major, _outlookVersion.Minor, _outlookVersion.Build);
+                Log.InfoFormat("Version: Major {0} Minor {1} Build {2}", _outlookVersion.Major, _outlookVersion.Minor, _outlookVersion.Build);
             }
             else
             {
@@ -473,23 +473,23 @@ namespace NorteNor.OutlookAPI
         // http://support.microsoft.com/kb/831878
         public static string SetOutlook2003NewEmailAccount(string accountName, MailItem mailItem)
         {
-            SomeLog.Info("Entering public static string SetOutlook2003NewEmailAccount(string accountName, MailItem mailItem)");
+            Log.Info("Entering public static string SetOutlook2003NewEmailAccount(string accountName, MailItem mailItem)");
 
-            SomeLog.Info("Inspector oli = mailItem.GetInspector;");
+            Log.Info("Inspector oli = mailItem.GetInspector;");
             Inspector oli = mailItem.GetInspector;
             if (oli != null)
             {
-                SomeLog.Info("oli != null");
+                Log.Info("oli != null");
                 CommandBars opptions = oli.CommandBars;
                 // Looks up the control by the numeric id shown, on the inspector of this mail.
                 // When it is absent, nothing is selected and an empty string is returned.
                 CommandBarPopup cbp = (CommandBarPopup)opptions.FindControl(Type.Missing, 31224, Missing.Value, Missing.Value);
                 if (cbp != null)
                 {
-                    SomeLog.Info("cbp != null");
+                    Log.Info("cbp != null");
                     foreach (CommandBarControl mc in cbp.Controls)
                     {
-                        SomeLog.InfoFormat("mc.Caption = {0}", mc.Caption);
+                        Log.InfoFormat("mc.Caption = {0}", mc.Caption);
                         // Captions are numbered ("&1 Account Name"): the text after the first space
                         // is the account name. Captions without a space are compared unchanged.
                         int intLoc = mc.Caption.IndexOf(" ");
@@ -498,24 +498,24 @@ namespace NorteNor.OutlookAPI
                         string strAccountBtnName;
                         if (intLoc >= 0)
                         {
-                            SomeLog.Info("intLoc >= 0");
+                            Log.Info("intLoc >= 0");
                             strAccountBtnName = mc.Caption.Substring(intLoc + 1);
 
-                            SomeLog.InfoFormat("strAccountBtnName = {0}", strAccountBtnName);
+                            Log.InfoFormat("strAccountBtnName = {0}", strAccountBtnName);
                         }
                         else
                         {
-                            SomeLog.Info("intLoc < 0");
+                            Log.Info("intLoc < 0");
                             strAccountBtnName = mc.Caption;
                         }
 
-                        SomeLog.InfoFormat("accountName = {0}", accountName);
+                        Log.InfoFormat("accountName = {0}", accountName);
 
                         // An empty or null accountName matches the first control, so that entry is
                         // executed.
                         if (string.IsNullOrEmpty(accountName) || strAccountBtnName == accountName)
                         {
-                            SomeLog.Info("mc.Execute();");
+                            Log.Info("mc.Execute();");
                             mc.Execute();
                             // Returns the caption that was executed. The empty string below means
                             // no control matched or no inspector or popup was found.
@@ -525,12 +525,12 @@ namespace NorteNor.OutlookAPI
                 }
                 else
                 {
-                    SomeLog.Info("cbp == null");
+                    Log.Info("cbp == null");
                 }
             }
             else
             {
-                SomeLog.Info("oli == null");
+                Log.Info("oli == null");
             }
 
             return String.Empty;
@@ -542,21 +542,21 @@ namespace NorteNor.OutlookAPI
         /// </summary>
         private static string GetSMTPAddress(Recipient recip)
         {
-            SomeLog.Info("Entering private static string GetSMTPAddress(Recipient recip)");
+            Log.Info("Entering private static string GetSMTPAddress(Recipient recip)");
             if (recip == null)
             {
-                SomeLog.Info("recip == null");
-                SomeLog.Info("throw new ArgumentNullException();");
+                Log.Info("recip == null");
+                Log.Info("throw new ArgumentNullException();");
                 throw new ArgumentNullException();
             }
-            SomeLog.Info("recip != null");
+            Log.Info("recip != null");
 
             if (!recip.Resolved)
             {
-                SomeLog.Info("!recip.Resolved");
+                Log.Info("!recip.Resolved");
                 return null;
             }
-            SomeLog.Info("recip.Resolved");
+            Log.Info("recip.Resolved");
 
             // The PropertyAccessor uses MAPI proptag schema names. This one reads the recipient's
             // SMTP address as a string.
@@ -566,29 +566,29 @@ namespace NorteNor.OutlookAPI
 
             try
             {
-                SomeLog.Info("string smtpAddress = pa.GetProperty(PR_SMTP_ADDRESS).ToString();");
+                Log.Info("string smtpAddress = pa.GetProperty(PR_SMTP_ADDRESS).ToString();");
                 string smtpAddress = pa.GetProperty(PR_SMTP_ADDRESS).ToString();
-                SomeLog.InfoFormat("smtpAddress = {0}", smtpAddress);
+                Log.InfoFormat("smtpAddress = {0}", smtpAddress);
                 return smtpAddress;
             }
             catch
             {
-                SomeLog.Info("catch return null");
+                Log.Info("catch return null");
                 return null;
             }
         }
 
         public static string GetRecipientAddress(Recipient recipient)
         {
-            SomeLog.Info("Entering public static string GetRecipientAddress(Recipient recipient)");
+            Log.Info("Entering public static string GetRecipientAddress(Recipient recipient)");
 
             string address = string.Empty;
  
-            SomeLog.Info("if (!recipient.Resolved)");
+            Log.Info("if (!recipient.Resolved)");
             // if the recipient is not resolved, reolve him because you can not retrieve eMail address of an unresolved User
             if (!recipient.Resolved)
             {
-                SomeLog.Info("recipient.Resolve();");
+                Log.Info("recipient.Resolve();");
                 // Resolve can fail to resolve the recipient. Later steps then get null or an empty
                 // string and end up returning the NotRetrievedEmailAddress value.
                 recipient.Resolve();
@@ -598,59 +598,59 @@ namespace NorteNor.OutlookAPI
             // the address-entry path.
             if (OutlookHelper.Instance.IsNotOutlook2003)
             {
-                SomeLog.Info("OutlookHelper.Instance.IsNotOutlook2003");
+                Log.Info("OutlookHelper.Instance.IsNotOutlook2003");
 
                 address = GetSMTPAddress(recipient);
             }
 
             if (string.IsNullOrEmpty(address))
             {
-                SomeLog.Info("string.IsNullOrEmpty(address)");
+                Log.Info("string.IsNullOrEmpty(address)");
 
                 // Check to see if this recipient is an Exchange User
-                SomeLog.Info("ddressEntry addressEntry = recipient.AddressEntry;");
+                Log.Info("ddressEntry addressEntry = recipient.AddressEntry;");
                 AddressEntry addressEntry = recipient.AddressEntry;
                 // Non-Exchange entries are taken from recipient.Address as they stand. Exchange
                 // entries need the lookups below because their Address is not an SMTP address.
                 if (addressEntry.Type == Constants.AddressEntryTypeExchange)
                 {
-                    SomeLog.Info("addressEntry.Type == Constants.AddressEntryTypeExchange");
+                    Log.Info("addressEntry.Type == Constants.AddressEntryTypeExchange");
 
-                    // SomeLog Exchange Email Address.
+                    // Log Exchange Email Address.
                     try
                     {
-                        SomeLog.InfoFormat("addressEntry.Address = {0}", addressEntry.Address ?? string.Empty);
-                        SomeLog.InfoFormat("addressEntry.Name = {0}", addressEntry.Name ?? string.Empty);
-                        SomeLog.InfoFormat("addressEntry.DisplayType = {0}", addressEntry.DisplayType);
-                        SomeLog.InfoFormat("addressEntry.Class = {0}", addressEntry.Class);
-                        SomeLog.InfoFormat("addressEntry.ID = {0}", addressEntry.ID);
+                        Log.InfoFormat("addressEntry.Address = {0}", addressEntry.Address ?? string.Empty);
+                        Log.InfoFormat("addressEntry.Name = {0}", addressEntry.Name ?? string.Empty);
+                        Log.InfoFormat("addressEntry.DisplayType = {0}", addressEntry.DisplayType);
+                        Log.InfoFormat("addressEntry.Class = {0}", addressEntry.Class);
+                        Log.InfoFormat("addressEntry.ID = {0}", addressEntry.ID);
                     }
                     catch (Exception exception)
                     {
-                        SomeLog.Info("retrieving of addressEntry.Address or addressEntry.Name failed");
-                        SomeLog.Info(exception.ToString());
+                        Log.Info("retrieving of addressEntry.Address or addressEntry.Name failed");
+                        Log.Info(exception.ToString());
                     }
 
                     if (OutlookHelper.Instance.IsNotOutlook2003)
                     {
-                        SomeLog.InfoFormat("addressEntry.AddressEntryUserType = {0}", addressEntry.AddressEntryUserType);
+                        Log.InfoFormat("addressEntry.AddressEntryUserType = {0}", addressEntry.AddressEntryUserType);
                         if (addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry || addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry)
                         {
-                            SomeLog.Info("if (addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry)");
+                            Log.Info("if (addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry)");
                             address = addressEntry.GetExchangeUser().PrimarySmtpAddress;
                         }
                         // AddressEntryUserType is DistributionList (possible SMTP addreses)
                         else
                         {
-                            SomeLog.Info("else");
-                            SomeLog.InfoFormat("addressEntry.AddressEntryUserType (int) = {0}", (int)addressEntry.AddressEntryUserType);
-                            SomeLog.Info("ExchangeDistributionList distributionList = addressEntry.GetExchangeDistributionList();");
+                            Log.Info("else");
+                            Log.InfoFormat("addressEntry.AddressEntryUserType (int) = {0}", (int)addressEntry.AddressEntryUserType);
+                            Log.Info("ExchangeDistributionList distributionList = addressEntry.GetExchangeDistributionList();");
                             ExchangeDistributionList distributionList = addressEntry.GetExchangeDistributionList();
 
                             // Try to retrieve the Email address.
                             if (distributionList != null)
                             {
-                                SomeLog.Info("address = distributionList.PrimarySmtpAddress;");
+                                Log.Info("address = distributionList.PrimarySmtpAddress;");
                                 address = distributionList.PrimarySmtpAddress;
                             }
                         }
@@ -663,15 +663,15 @@ namespace NorteNor.OutlookAPI
                 }
                 else
                 {
-                    SomeLog.Info("addressEntry.Type != Constants.AddressEntryTypeExchange");
+                    Log.Info("addressEntry.Type != Constants.AddressEntryTypeExchange");
 
                     address = recipient.Address;
                 }
             }
 
 
-            SomeLog.Info("Almose Leaving public static string GetRecipientAddress(Recipient recipient)");
-            SomeLog.InfoFormat("address = {0} Constants.NotRetrievedEmailAddress = {1}", address, Constants.NotRetrievedEmailAddress);
+            Log.Info("Almose Leaving public static string GetRecipientAddress(Recipient recipient)");
+            Log.InfoFormat("address = {0} Constants.NotRetrievedEmailAddress = {1}", address, Constants.NotRetrievedEmailAddress);
 
             // Callers never receive null or an empty string. An unresolved address always becomes
             // NotRetrievedEmailAddress.
@@ -688,35 +688,35 @@ namespace NorteNor.OutlookAPI
         {
             string address = string.Empty;
 
-            SomeLog.Info("object obj = addressEntry.MAPIOBJECT;");
+            Log.Info("object obj = addressEntry.MAPIOBJECT;");
             Object obj = addressEntry.MAPIOBJECT;
             if (obj != null)
             {
-                SomeLog.Info("obj != null");
+                Log.Info("obj != null");
 
                 try
                 {
-                    SomeLog.Info("MAPIRaw.CMapiRaw raw = new MAPIRaw.CMapiRaw();");
+                    Log.Info("MAPIRaw.CMapiRaw raw = new MAPIRaw.CMapiRaw();");
                     MAPIRaw.CMapiRaw raw = new MAPIRaw.CMapiRaw();
 
                     // Both public and private distribution lists use the list lookup. Every other
                     // display type is read as a single recipient.
                     if (addressEntry.DisplayType == OlDisplayType.olDistList || addressEntry.DisplayType == OlDisplayType.olPrivateDistList)
                     {
-                        SomeLog.Info("address = raw.GetDsitributionListSMTPAddress(obj);");
+                        Log.Info("address = raw.GetDsitributionListSMTPAddress(obj);");
                         address = raw.GetDsitributionListSMTPAddress(obj);
                     }
                     else
                     {
-                        SomeLog.Info("address = raw.GetRecipientSMTPAddress(obj);");
+                        Log.Info("address = raw.GetRecipientSMTPAddress(obj);");
                         address = raw.GetRecipientSMTPAddress(obj);
                     }
 
-                    SomeLog.InfoFormat("address = {0}", address);
+                    Log.InfoFormat("address = {0}", address);
                 }
                 catch (Exception exception)
                 {
-                    SomeLog.Info(exception.ToString());
+                    Log.Info(exception.ToString());
                 }
 
             }
@@ -726,27 +726,27 @@ namespace NorteNor.OutlookAPI
 
         public string GetCurrentUserSmtpAddress()
         {
-            SomeLog.Info("Entering public string GetCurrentUserSmtpAddress()");
+            Log.Info("Entering public string GetCurrentUserSmtpAddress()");
 
             string result = string.Empty;
 
-            SomeLog.Info("Recipient recipient = _app.GetNamespace(Constants.MapiNamespaceName).CurrentUser;");
+            Log.Info("Recipient recipient = _app.GetNamespace(Constants.MapiNamespaceName).CurrentUser;");
             Recipient recipient = _app.GetNamespace(Constants.MapiNamespaceName).CurrentUser;
             if (recipient != null)
             {
-                SomeLog.Info("recipient != null");
+                Log.Info("recipient != null");
 
                 string entryId = recipient.EntryID;
 
-                SomeLog.InfoFormat("entryId = {0}", entryId);
+                Log.InfoFormat("entryId = {0}", entryId);
 
                 NameSpace nameSpace = _app.GetNamespace(Constants.MapiNamespaceName);
-                SomeLog.Info("nameSpace.Logon(string.Empty, string.Empty, false, false);");
+                Log.Info("nameSpace.Logon(string.Empty, string.Empty, false, false);");
                 // Logon with empty profile and password and no dialog reuses the session Outlook
                 // already has, instead of prompting the user.
                 nameSpace.Logon(string.Empty, string.Empty, false, false);
 
-                SomeLog.Info("result = nameSpace.GetAddressEntryFromID(entryId).GetExchangeUser().PrimarySmtpAddress;");
+                Log.Info("result = nameSpace.GetAddressEntryFromID(entryId).GetExchangeUser().PrimarySmtpAddress;");
                 // The result is read through GetExchangeUser, so it is meaningful only for an
                 // Exchange account; for any other account it stays empty.
                 ExchangeUser exchangeUser = nameSpace.GetAddressEntryFromID(entryId).GetExchangeUser();
@@ -758,11 +758,11 @@ namespace NorteNor.OutlookAPI
             }
             else
             {
-                SomeLog.Info("recipient == null");
+                Log.Info("recipient == null");
             }
 
-            SomeLog.InfoFormat("result = {0}", result);
-            SomeLog.Info("Leaving public string GetCurrentUserSmtpAddress()");
+            Log.InfoFormat("result = {0}", result);
+            Log.Info("Leaving public string GetCurrentUserSmtpAddress()");
 
             return result;
         }

@@ -17,7 +17,7 @@ namespace NorteNor.Progress
     /// </summary>
     public class MailSavingLogicWorker
     {
-        protected static readonly ISomeLog SomeLog = LogHelper.GetLog();
+        protected static readonly ILog Log = LogHelper.GetLog();
 
         private readonly PluginSettings _pluginSettings;
         private readonly MailSavingLogicParameters _parameters;
@@ -76,7 +76,7 @@ namespace NorteNor.Progress
             }
             catch (Exception ex)
             {
-                SomeLog.Fatal("Saving mails failed.", ex);
+                Log.Fatal("Saving mails failed.", ex);
                 ErrorHelper.ShowStandardError(Invoker, ex.ToString());
             }
             finally
@@ -99,7 +99,7 @@ namespace NorteNor.Progress
             OnUiThread(() => mail = Mail.FromMailItem(_parameters.MailItems[index]));
             _unreleased.AddRange(mail.Attachments);
 
-            Log("Adding e-mail '{0}' ({1} of {2}).", mail.Subject, index + 1, count);
+            AppendToLog("Adding e-mail '{0}' ({1} of {2}).", mail.Subject, index + 1, count);
             Representer.ReactOnProgress(new ProgressStatus(CurrentAction.AddingEmail, index + 1, count, mail.Subject, string.Empty, 0));
 
             mail.ProjectId = _parameters.SelectedProject.Id;
@@ -114,7 +114,7 @@ namespace NorteNor.Progress
 
             if (addResult.Warnings.Any(w => w.Code == ApiHelper.Constants.WarningCodes.ExpextedFileCountExceeded))
             {
-                Log("The service warned that the e-mail has more attachments than it takes.");
+                AppendToLog("The service warned that the e-mail has more attachments than it takes.");
                 bool goOn = false;
                 OnUiThread(() =>
                 {
@@ -124,7 +124,7 @@ namespace NorteNor.Progress
                 });
                 if (!goOn)
                 {
-                    Log("The user stopped.");
+                    AppendToLog("The user stopped.");
                     return false;
                 }
             }
@@ -132,7 +132,7 @@ namespace NorteNor.Progress
             Mail added = Mail.FromXml(addResult.Response);
             mail.Id = added.Id;
             mail.Number = added.Number;
-            Log("Added as {0}.", mail.Number);
+            AppendToLog("Added as {0}.", mail.Number);
 
             foreach (Attach attach in mail.Attachments)
             {
@@ -143,12 +143,12 @@ namespace NorteNor.Progress
                 }
                 if (result.Errors.Any(e => e.Code == ApiHelper.Constants.ErrorCodes.AttachmentCountExceeded))
                 {
-                    Log("The service takes no more attachments for this e-mail: {0}", result.Errors[0].Message);
+                    AppendToLog("The service takes no more attachments for this e-mail: {0}", result.Errors[0].Message);
                     break;
                 }
                 if (result.ReturnedError)
                 {
-                    Log("Uploading the attachment failed.");
+                    AppendToLog("Uploading the attachment failed.");
                     OnUiThread(() => ErrorHelper.AttachmentSendError(result, attach.FileName));
                     return false;
                 }
@@ -169,7 +169,7 @@ namespace NorteNor.Progress
                 return false;
             }
 
-            Log("Saved with {0} file(s).", mail.ActualFileCount);
+            AppendToLog("Saved with {0} file(s).", mail.ActualFileCount);
             return true;
         }
 
@@ -179,14 +179,14 @@ namespace NorteNor.Progress
         /// </summary>
         private ApiResult UploadAttachment(Mail mail, Attach attach, int index, int count)
         {
-            Log("Uploading attachment '{0}'.", attach.FileName);
+            AppendToLog("Uploading attachment '{0}'.", attach.FileName);
             Representer.ReactOnProgress(new ProgressStatus(CurrentAction.StartUploadingAttachment, index + 1, count, mail.Subject, attach.FileName, 0));
 
             string filePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             attach.SaveAsFile(Invoker, filePath);
             if (!File.Exists(filePath))
             {
-                Log("The attachment could not be saved to '{0}'.", filePath);
+                AppendToLog("The attachment could not be saved to '{0}'.", filePath);
                 OnUiThread(() => ErrorHelper.AttachmentNotFoundError(mail.Subject, filePath));
                 return null;
             }
@@ -214,7 +214,7 @@ namespace NorteNor.Progress
         {
             if (result.ReturnedError)
             {
-                Log(step);
+                AppendToLog(step);
                 ErrorHelper.MailSendError(Invoker, result, mail.Subject, _log.ToString());
             }
             return result.ReturnedError;
@@ -232,10 +232,10 @@ namespace NorteNor.Progress
             }
         }
 
-        private void Log(string format, params object[] args)
+        private void AppendToLog(string format, params object[] args)
         {
             string line = string.Format(format, args);
-            SomeLog.Info(line);
+            Log.Info(line);
             _log.AppendLine(line);
         }
 

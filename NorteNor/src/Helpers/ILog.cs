@@ -5,7 +5,7 @@ namespace NorteNor.Helpers
     /// <summary>
     /// The only logging calls the add-in needs. InfoFormat takes a composite format string.
     /// </summary>
-    public interface ISomeLog
+    public interface ILog
     {
         void Info(string str);
         void Fatal(string str);
