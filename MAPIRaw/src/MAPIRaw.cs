@@ -136,7 +136,7 @@ namespace MAPIRaw
         /// The proxy address that begins with upper-case "SMTP:" (the primary one), without that
         /// prefix, or string.Empty.
         /// </summary>
-        public unsafe string GetDsitributionListSMTPAddress(object mapiObject)
+        public unsafe string GetDistributionListSMTPAddress(object mapiObject)
         {
             byte* value;
             IntPtr buffer = GetProp(mapiObject, PR_EMS_AB_PROXY_ADDRESSES, out value);

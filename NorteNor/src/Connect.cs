@@ -66,7 +66,7 @@ namespace NorteNor
         public void OnStartupComplete(ref Array custom)
         {
             Log.Info("OnStartupComplete");
-            if (!_helper.NoActioveExplorer)
+            if (!_helper.NoActiveExplorer)
             {
                 _helper.AddCommandBar(Constants.ToolBarName);
 

@@ -108,7 +108,7 @@ namespace NorteNor
             // stored ones are kept.
             bool passedCredentialsCheck = false;
 
-            bool rememberMeCheked = false;
+            bool rememberMeChecked = false;
 
             try
             {
@@ -139,7 +139,7 @@ namespace NorteNor
 
                         // Copied out before the dialog goes out of scope, because the finally
                         // block needs it even after an exception.
-                        rememberMeCheked = frm.RememberMe;
+                        rememberMeChecked = frm.RememberMe;
 
                         if (frm.RememberMe)
                         {
@@ -262,7 +262,7 @@ namespace NorteNor
                 {
                     // Clear credentials, if 'remember me' checkbox in the login 
                     // form was unchecked.
-                    if (passedCredentialsCheck && !rememberMeCheked)
+                    if (passedCredentialsCheck && !rememberMeChecked)
                     {
                         // The settings are reloaded after clearing so the in-memory copy matches
                         // the registry again for the next workflow.

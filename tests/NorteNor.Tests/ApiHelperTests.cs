@@ -40,7 +40,7 @@ namespace NorteNor.Tests
         {
             Guid projectId = Project.GetFromApiResult(_api.GetProjectList(Service.Settings()))[0].Id;
             var date = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
-            var mail = new Mail(Guid.Empty, string.Empty, projectId, Mail.Constants.RecordSateDraft, date, "Round trip", "Body",
+            var mail = new Mail(Guid.Empty, string.Empty, projectId, Mail.Constants.RecordStateDraft, date, "Round trip", "Body",
                 "carl@acme.example", "bob@acme.example", "dan@acme.example", string.Empty, 0, 0);
 
             ApiResult added = _api.AddEmail(Service.Settings(), mail.ToXml());
@@ -49,13 +49,13 @@ namespace NorteNor.Tests
             Assert.NotEqual(Guid.Empty, stored.Id);
             Assert.StartsWith("E-", stored.Number);
 
-            stored.RecordState = Mail.Constants.RecordSateActive;
+            stored.RecordState = Mail.Constants.RecordStateActive;
             stored.Note = "A note";
             Assert.False(_api.UpdateEmail(Service.Settings(), stored.ToXml()).ReturnedError);
 
             Mail read = Mail.FromXml(_api.GetEmail(Service.Settings(), stored.Id).Response);
             Assert.Equal(new object[] { stored.Number, projectId, "Active", date, "Round trip", "Body", "carl@acme.example", "bob@acme.example", "dan@acme.example", "A note" },
-                new object[] { read.Number, read.ProjectId, read.RecordState, read.EmailRecieveOrSendDate, read.Subject, read.Body, read.From, read.To, read.Cc, read.Note });
+                new object[] { read.Number, read.ProjectId, read.RecordState, read.EmailReceiveOrSendDate, read.Subject, read.Body, read.From, read.To, read.Cc, read.Note });
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace NorteNor.Tests
 
             Assert.Empty(_api.AddEmail(Service.Settings(), Draft(Service.MaxFiles)).Warnings);
             Assert.False(result.ReturnedError);
-            Assert.Equal(ApiHelper.Constants.WarningCodes.ExpextedFileCountExceeded, result.Warnings.Single().Code);
+            Assert.Equal(ApiHelper.Constants.WarningCodes.ExpectedFileCountExceeded, result.Warnings.Single().Code);
         }
 
         [Fact]

@@ -21,8 +21,8 @@ namespace NorteNor.Bo
 
         public static class Constants
         {
-            public const string RecordSateDraft = "Draft";
-            public const string RecordSateActive = "Active";
+            public const string RecordStateDraft = "Draft";
+            public const string RecordStateActive = "Active";
 
             public const string CWEmailInbound = "CWEmailInbound";
             public static class Fields
@@ -53,14 +53,14 @@ namespace NorteNor.Bo
         {
         }
 
-        public Mail(Guid id, string number, Guid projectId, string recordState, DateTime emailRecieveOrSendDate, string subject, string body,
+        public Mail(Guid id, string number, Guid projectId, string recordState, DateTime emailReceiveOrSendDate, string subject, string body,
             string from, string to, string cc, string userNote, int expectedFileCount, int actualFileCount)
         {
             _id = id;
             _number = number;
             _projectId = projectId;
             _recordState = recordState;
-            _emailRecieveOrSendDate = emailRecieveOrSendDate;
+            _emailReceiveOrSendDate = emailReceiveOrSendDate;
             _subject = subject;
             _body = body;
             _from = from;
@@ -79,7 +79,7 @@ namespace NorteNor.Bo
         private string _number;
         private Guid _projectId;
         private string _recordState;
-        private DateTime _emailRecieveOrSendDate;
+        private DateTime _emailReceiveOrSendDate;
         private string _subject;
         private string _to;
         private string _cc;
@@ -101,7 +101,7 @@ namespace NorteNor.Bo
 
         public string RecordState { get { return _recordState; } set { _recordState = value; } }
 
-        public DateTime EmailRecieveOrSendDate { get { return _emailRecieveOrSendDate; } set { _emailRecieveOrSendDate = value; } }
+        public DateTime EmailReceiveOrSendDate { get { return _emailReceiveOrSendDate; } set { _emailReceiveOrSendDate = value; } }
 
         public string Subject { get { return _subject; } set { _subject = value; } }
 
@@ -168,7 +168,7 @@ namespace NorteNor.Bo
                     xw.WriteStartElement(Constants.Fields.Date);
                     // Utc mode converts a Local date to UTC and treats an Unspecified date as
                     // local before converting.
-                    xw.WriteString(XmlConvert.ToString(_emailRecieveOrSendDate, XmlDateTimeSerializationMode.Utc));
+                    xw.WriteString(XmlConvert.ToString(_emailReceiveOrSendDate, XmlDateTimeSerializationMode.Utc));
                     xw.WriteEndElement();
 
                     xw.WriteStartElement(Constants.Fields.To);
@@ -239,8 +239,8 @@ namespace NorteNor.Bo
 
             // Sent items use the send time, others the receive time; the value is then stored in
             // UTC.
-            result._emailRecieveOrSendDate = mailItem.Sent ? mailItem.SentOn : mailItem.ReceivedTime;
-            result._emailRecieveOrSendDate = result._emailRecieveOrSendDate.ToUniversalTime();
+            result._emailReceiveOrSendDate = mailItem.Sent ? mailItem.SentOn : mailItem.ReceivedTime;
+            result._emailReceiveOrSendDate = result._emailReceiveOrSendDate.ToUniversalTime();
 
             Log.Info("retieving subject");
             result._subject = mailItem.Subject ?? string.Empty;
@@ -283,7 +283,7 @@ namespace NorteNor.Bo
             // The expected count is taken before the attachment wrappers are built and may differ
             // from what is later uploaded.
             result._expectedFileCount = mailItem.Attachments.Count;
-            result._recordState = Constants.RecordSateActive;
+            result._recordState = Constants.RecordStateActive;
 
 
             Log.Info("start interating through attachments.");
@@ -331,7 +331,7 @@ namespace NorteNor.Bo
             result._projectId = XmlHelper.GetValue<Guid>(node, Constants.Fields.ProjectGuid);
             result._recordState = XmlHelper.GetValue<string>(node, Constants.Fields.RecordState) ?? string.Empty;
             result._subject = XmlHelper.GetValue<string>(node, Constants.Fields.Subject) ?? string.Empty;
-            result._emailRecieveOrSendDate = XmlHelper.GetValue<DateTime>(node, Constants.Fields.Date);
+            result._emailReceiveOrSendDate = XmlHelper.GetValue<DateTime>(node, Constants.Fields.Date);
             result._to = XmlHelper.GetValue<string>(node, Constants.Fields.To) ?? string.Empty;
             result._from = XmlHelper.GetValue<string>(node, Constants.Fields.From) ?? string.Empty;
             result._cc = XmlHelper.GetValue<string>(node, Constants.Fields.CC) ?? string.Empty;

@@ -25,14 +25,14 @@ namespace NorteNor.Helpers
         {
             // Both resource strings take the newline as argument {0}; the first also takes the
             // subject as {1}.
-            string errMesage = GetErrorMessage(string.Format(Resources.Error_MailSendError_EmailCouldNotBeAdded, System.Environment.NewLine, mailSubject), res, string.Format(Resources.Error_MailSendError_ProcessWillBeAbortedSeeLog, System.Environment.NewLine));
+            string errMessage = GetErrorMessage(string.Format(Resources.Error_MailSendError_EmailCouldNotBeAdded, System.Environment.NewLine, mailSubject), res, string.Format(Resources.Error_MailSendError_ProcessWillBeAbortedSeeLog, System.Environment.NewLine));
             if (invoker != null && invoker.InvokeRequired)
             {
-                invoker.Invoke(new MethodInvoker(() => ShowMailSendErrorForm(errMesage, log)));
+                invoker.Invoke(new MethodInvoker(() => ShowMailSendErrorForm(errMessage, log)));
             }
             else
             {
-                ShowMailSendErrorForm(errMesage, log);
+                ShowMailSendErrorForm(errMessage, log);
             }
         }
 
@@ -74,8 +74,8 @@ namespace NorteNor.Helpers
 
         public static void AttachmentSendError(ApiResult res, string fileName)
         {
-            string errMesage = GetErrorMessage(string.Format(Resources.Error_AttachmentSendError, System.Environment.NewLine, fileName), res, null);
-            MessageBox.Show(errMesage, Resources.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            string errMessage = GetErrorMessage(string.Format(Resources.Error_AttachmentSendError, System.Environment.NewLine, fileName), res, null);
+            MessageBox.Show(errMessage, Resources.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public static void ShowStandardError(ApiResult res)
@@ -85,8 +85,8 @@ namespace NorteNor.Helpers
 
         public static void ShowStandardError(Control invoker, ApiResult res)
         {
-            string errMesage = GetErrorMessage(null, res, null);
-            ShowStandardError(invoker, errMesage);
+            string errMessage = GetErrorMessage(null, res, null);
+            ShowStandardError(invoker, errMessage);
         }
 
         public static void ShowStandardError(string errorMessage)

@@ -78,7 +78,7 @@ namespace NorteNor.OutlookAPI
             }
         }
 
-        public bool NoActioveExplorer
+        public bool NoActiveExplorer
         {
             get
             {
@@ -358,7 +358,7 @@ namespace NorteNor.OutlookAPI
         {
             // Uses the command bars cached at construction, so this always acts on the explorer
             // that was active then, not on the current one.
-            if (!NoActioveExplorer)
+            if (!NoActiveExplorer)
             {
                 DeleteButton(_activeExplorerCommandBars, toolbarName, name);
             }
@@ -480,10 +480,10 @@ namespace NorteNor.OutlookAPI
             if (oli != null)
             {
                 Log.Info("oli != null");
-                CommandBars opptions = oli.CommandBars;
+                CommandBars commandBars = oli.CommandBars;
                 // Looks up the control by the numeric id shown, on the inspector of this mail.
                 // When it is absent, nothing is selected and an empty string is returned.
-                CommandBarPopup cbp = (CommandBarPopup)opptions.FindControl(Type.Missing, 31224, Missing.Value, Missing.Value);
+                CommandBarPopup cbp = (CommandBarPopup)commandBars.FindControl(Type.Missing, 31224, Missing.Value, Missing.Value);
                 if (cbp != null)
                 {
                     Log.Info("cbp != null");
@@ -703,8 +703,8 @@ namespace NorteNor.OutlookAPI
                     // display type is read as a single recipient.
                     if (addressEntry.DisplayType == OlDisplayType.olDistList || addressEntry.DisplayType == OlDisplayType.olPrivateDistList)
                     {
-                        Log.Info("address = raw.GetDsitributionListSMTPAddress(obj);");
-                        address = raw.GetDsitributionListSMTPAddress(obj);
+                        Log.Info("address = raw.GetDistributionListSMTPAddress(obj);");
+                        address = raw.GetDistributionListSMTPAddress(obj);
                     }
                     else
                     {

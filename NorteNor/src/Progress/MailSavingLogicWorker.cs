@@ -104,7 +104,7 @@ namespace NorteNor.Progress
 
             mail.ProjectId = _parameters.SelectedProject.Id;
             mail.Note = _parameters.Notes;
-            mail.RecordState = Mail.Constants.RecordSateDraft;
+            mail.RecordState = Mail.Constants.RecordStateDraft;
 
             ApiResult addResult = _apiHelper.AddEmail(_pluginSettings, mail.ToXml());
             if (ShowIfFailed(addResult, mail, "Adding the e-mail failed."))
@@ -112,7 +112,7 @@ namespace NorteNor.Progress
                 return false;
             }
 
-            if (addResult.Warnings.Any(w => w.Code == ApiHelper.Constants.WarningCodes.ExpextedFileCountExceeded))
+            if (addResult.Warnings.Any(w => w.Code == ApiHelper.Constants.WarningCodes.ExpectedFileCountExceeded))
             {
                 AppendToLog("The service warned that the e-mail has more attachments than it takes.");
                 bool goOn = false;
@@ -161,7 +161,7 @@ namespace NorteNor.Progress
             }
 
             mail.ActualFileCount = Mail.FromXml(getResult.Response).ActualFileCount;
-            mail.RecordState = Mail.Constants.RecordSateActive;
+            mail.RecordState = Mail.Constants.RecordStateActive;
 
             ApiResult updateResult = _apiHelper.UpdateEmail(_pluginSettings, mail.ToXml());
             if (ShowIfFailed(updateResult, mail, "Updating the e-mail failed."))

@@ -28,7 +28,7 @@ namespace NorteNor.TelretorApi
 
             public static class WarningCodes
             {
-                public const int ExpextedFileCountExceeded = 3;
+                public const int ExpectedFileCountExceeded = 3;
             }
         }
 
@@ -39,7 +39,7 @@ namespace NorteNor.TelretorApi
             // A static constructor runs once per AppDomain, so the callback is added once.
             // ServicePointManager is process-wide, and the callback applies to every HTTPS request
             // in the process, not only to this API.
-            ServicePointManager.ServerCertificateValidationCallback += CustomXertificateValidation;
+            ServicePointManager.ServerCertificateValidationCallback += CustomCertificateValidation;
         }
 
         public ApiHelper()
@@ -207,7 +207,7 @@ namespace NorteNor.TelretorApi
             return string.Format("http://{0}/web/{1}/{2}", baseUrl, service, command);
         }
 
-        private static bool CustomXertificateValidation(Object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+        private static bool CustomCertificateValidation(Object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
         {
             // The connection is accepted only when the framework reported no SSL policy errors.
             return error == SslPolicyErrors.None;
