@@ -86,10 +86,10 @@ namespace MAPIRaw
         
         
         // http://msdn.microsoft.com/en-us/library/fs2xkftw(v=vs.110).aspx
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
             // Only the public Dispose passes true, so MAPI is shut down on explicit disposal, once.
-            if (t && !_disposed)
+            if (disposing && !_disposed)
             {
                 _disposed = true;
 

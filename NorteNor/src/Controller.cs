@@ -332,9 +332,7 @@ namespace NorteNor
                     else
                     {
                         // Get sender recipient address
-                        string senderEmailAddressOutlook03 = OutlookHelper.GetRecipientAddress(_helper.App.Session.CurrentUser);
-
-                        SenderEmailAddressOutlook2003 = senderEmailAddressOutlook03;
+                        SenderEmailAddressOutlook2003 = OutlookHelper.GetRecipientAddress(_helper.App.Session.CurrentUser);
                     }
                 }
 

@@ -49,7 +49,7 @@ namespace NorteNor.Bo
         /// The default record state is Active and the date is DateTime.MinValue until filled.
         /// </summary>
         public Mail()
-            : this(Guid.Empty, string.Empty, Guid.Empty, "Active", DateTime.MinValue, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, 0, 0)
+            : this(Guid.Empty, string.Empty, Guid.Empty, Constants.RecordStateActive, DateTime.MinValue, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, 0, 0)
         {
         }
 
@@ -357,7 +357,7 @@ namespace NorteNor.Bo
             Log.Info("Application application = mailItem.Application;");
             Microsoft.Office.Interop.Outlook.Application application = mailItem.Application;
             Log.Info("NameSpace nameSpace = application.GetNamespace(OutlookHelper.Constants.MapiNamespaceName);");
-            NameSpace nameSpace = application.GetNamespace("MAPI");
+            NameSpace nameSpace = application.GetNamespace(OutlookHelper.Constants.MapiNamespaceName);
             Log.Info("nameSpace.Logon(string.Empty, string.Empty, false, false);");
             // Logs on to the MAPI namespace without showing a dialog, before the recipient
             // addresses are resolved.
@@ -376,12 +376,12 @@ namespace NorteNor.Bo
             {
                 try
                 {
-                    Log.Info("MailItem mailItem1 = mailItem.Reply();");
+                    Log.Info("MailItem reply = mailItem.Reply();");
                     // Outlook recipient collections are 1-based, so index 1 is the first
                     // recipient.
-                    MailItem mailItem1 = mailItem.Reply();
-                    Log.Info("Recipient recipient = mailItem1.Recipients[1];");
-                    Recipient recipient = mailItem1.Recipients[1];
+                    MailItem reply = mailItem.Reply();
+                    Log.Info("Recipient recipient = reply.Recipients[1];");
+                    Recipient recipient = reply.Recipients[1];
                     Log.Info("mailToFill.From = OutlookHelper.GetRecipientAddress(recipient);");
                     mailToFill.From = OutlookHelper.GetRecipientAddress(recipient);
                     Log.InfoFormat("mailToFill.From = {0}", mailToFill.From);
