@@ -77,7 +77,7 @@ namespace MAPIRaw
             
             // A null pointer requests MAPI's default initialization; each call must be matched by
             // exactly one MAPIUninitialize. A failure throws, so no instance is left to uninitialize.
-            Marshal.ThrowExceptionForHR(MAPIInitialize((byte*)0));
+            Marshal.ThrowExceptionForHR(MAPIInitialize(null));
 
         }
 
